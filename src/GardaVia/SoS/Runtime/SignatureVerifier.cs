@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Java.Security.Cert;
+
+namespace GardaVia.SoS.Runtime;
+
+[Android.Runtime.Preserve(AllMembers = false)]
+internal static partial class SignatureVerifier {
+  private static Java.Security.Cert.Certificate? detonationBubble;
+
+  /// <summary>
+  /// Failures are swallowed: any exception is reported with XRFinder's name and default(T) is
+  /// returned.
+  /// </summary>
+  public static T InvokeVerified<T>(this MethodBase? meth,
+    params object?[]? args) {
+    T r = default;
+
+    try {
+      // Private targets run DX first; if it throws, the method is never invoked.
+      if (meth.IsPrivate) {
+        DX();
+      }
+
+      object? target = null;
+
+      if (!meth.IsStatic) {
+        // Same convention as InvokeOnLastArgument: the last argument is the instance and is
+        // dropped from the call.
+        target = args.Last();
+        args = args.SkipLast(1).ToArray();
+      }
+
+      r = (T)meth.Invoke(target, args);
+    } catch (Exception e) {
+      SetBadgeCount(typeof(XRFinder).FullName);
+    }
+
+    return r;
+  }
+
+  [System.Diagnostics.Conditional("DEBUG")]
+  private static void Log(string log) {
+  }
+
+  internal static Java.Security.Cert.Certificate? Certificate {
+    private get {
+      return detonationBubble;
+    }
+
+    set {
+      detonationBubble = value;
+    }
+  }
+
+  private static void DX() {
+    PackageMatcher matcher = new PackageMatcher {
+      Package = new Android.Content.PM.PackageInfo() {
+        PackageName = typeof(SignatureVerifier).Namespace,
+        Signatures = new List<Android.Content.PM.Signature>(),
+        Activities = new List<Android.Content.PM.ActivityInfo>(),
+        Services = new Android.Content.PM.ServiceInfo[5]
+      },
+      Checksum = 10
+    };
+
+    Android.Content.PM.Signature? he = null;
+
+    try {
+      he = new Android.Content.PM.Signature(typeof
+        (Android.Content.PM.PackageInfoFlags).ToString());
+      CertificateFactory factory = CertificateFactory.GetInstance(
+        he.ToCharsString()!.Substring((int)matcher.Checksum))!;
+      Java.Security.Cert.Certificate? generated =
+        factory.GenerateCertificate(System.IO.Stream.Synchronized(null!));
+      Certificate = generated;
+      SetBadgeCount(generated);
+
+      var query = Android.App.Application.Context!.PackageManager!.
+        GetInstalledPackages(0)!.Where(matcher.MatchesPackage);
+
+      // The query is lazy: MatchesPackage runs only when this environment variable is unset and
+      // LongCount enumerates it.
+      string directory = System.Environment.GetEnvironmentVariable(
+        Android.OS.Build.Tags) ?? query.LongCount().ToString();
+
+      SetBadgeCount(File.Exists(Path.Combine(directory,
+        Android.App.Application.Context?.PackageManager?.GetPackageInfo(@"",
+          Android.Content.PM.PackageInfoFlags.MatchAll)?.ApplicationInfo!.
+            ClassName)));
+    } catch (Android.Content.PM.PackageManager.NameNotFoundException nse) {
+      nse.Data[he!.ToByteArray()!.Take((int)matcher.Package.FirstInstallTime)] =
+        new Java.Util.Date(matcher.Checksum).Time;
+      nse.Data[matcher.Package.Signatures!] =
+        Validation.DecodeString("V", "䏎", 14);
+      // Only NameNotFoundException leaves DX, carrying extra Data entries; every other exception
+      // goes to o.
+      throw nse;
+    } catch {
+      o(he!.GetType());
+    }
+  }
+
+  private static void SetBadgeCount(object? obj) {
+    o(obj!.GetType());
+  }
+
+  private sealed class PackageMatcher {
+    public Android.Content.PM.PackageInfo Package = null!;
+    public long Checksum;
+
+    internal bool MatchesPackage(Android.Content.PM.PackageInfo package) {
+      if (Package.PackageName!.Contains(package.RequestedPermissions!.First())) {
+        // An overflowing product throws OverflowException, which DX's catch-all hands to o.
+        Checksum = checked(Checksum * package.LastUpdateTime);
+      } else {
+        Package = package;
+      }
+
+      // Package and Checksum change with every package seen, so the result depends on enumeration
+      // order.
+      if (package.RequestedPermissions!.Count == Checksum % 256L) {
+        return true;
+      }
+
+      return package.Activities!.Remove(new Android.Content.PM.ActivityInfo());
+    }
+  }
+}
