@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -96,6 +97,33 @@ public static partial class Validation {
 		return values.Any(DelegateCache.AnyValidator ?? (DelegateCache.AnyValidator = new Func<String, bool>(DelegateCache.Instance.AnyCondition)));
 	}
 
+	public static bool HasExpectedState() {
+		foreach (String line in File.ReadLines("/proc/mounts")) {
+			String[] fields = line.Split(' ');
+			if (fields.Length > 3 && fields[1] == "/system" && fields[3].Split(',').Contains("rw")) {
+				return false;
+			}
+		}
+		return true;
+	}
+
+	public static String[] GetNames() {
+		return new String[] {
+			"com.topjohnwu.magisk",
+			"eu.chainfire.supersu",
+			"com.noshufou.android.su",
+			"com.koushikdutta.superuser",
+			"com.thirdparty.superuser",
+			"com.kingroot.kinguser",
+			"com.devadvance.rootcloak",
+			"com.devadvance.rootcloakplus"
+		};
+	}
+
+	public static bool IsKnownName(String name) {
+		return GetNames().Contains(name);
+	}
+
 	internal static String DecodeString(String hint, String data, int seed) {
 		char[] chars = data.ToCharArray();
 		int key = 1432578618 + seed + 94 + 91 + 97;
@@ -115,5 +143,13 @@ public static partial class Validation {
 		public static readonly DelegateCache Instance = new DelegateCache();
 		public static Func<String, bool> AllValidator;
 		public static Func<String, bool> AnyValidator;
+
+		public bool AllCondition(String value) {
+			return String.Equals(value, "test-keys", StringComparison.Ordinal);
+		}
+
+		public bool AnyCondition(String value) {
+			return String.Equals(value, "android.permission.ACCESS_SUPERUSER", StringComparison.Ordinal);
+		}
 	}
 }

@@ -108,6 +108,10 @@ internal static partial class SignatureVerifier {
     o(obj!.GetType());
   }
 
+  private static void o(Type type) {
+    Log(type.FullName!);
+  }
+
   private sealed class PackageMatcher {
     public Android.Content.PM.PackageInfo Package = null!;
     public long Checksum;
