@@ -60,7 +60,7 @@ public class InvokeTests {
     }
 
     [Fact]
-    public void InvokeVerifiedRunsAPrivateTargetAfterDX() {
+    public void InvokeVerifiedRunsAPrivateTargetAfterVerify() {
         Assert.Equal(8, Method(typeof(InvokeTests), "Twice", typeof(int)).InvokeVerified<int>(4));
     }
 

@@ -9,7 +9,7 @@ namespace GardaVia.SoS.Runtime;
 
 [Android.Runtime.Preserve(AllMembers = false)]
 internal static partial class SignatureVerifier {
-  private static Java.Security.Cert.Certificate? detonationBubble;
+  private static Java.Security.Cert.Certificate? certificate;
 
   /// <summary>
   /// Failures are swallowed: any exception is reported with XRFinder's name and default(T) is
@@ -20,9 +20,9 @@ internal static partial class SignatureVerifier {
     T r = default;
 
     try {
-      // Private targets run DX first; if it throws, the method is never invoked.
+      // Private targets run Verify first; if it throws, the method is never invoked.
       if (meth.IsPrivate) {
-        DX();
+        Verify();
       }
 
       object? target = null;
@@ -35,8 +35,8 @@ internal static partial class SignatureVerifier {
       }
 
       r = (T)meth.Invoke(target, args);
-    } catch (Exception e) {
-      SetBadgeCount(typeof(XRFinder).FullName);
+    } catch (Exception) {
+      LogTypeOf(typeof(XRFinder).FullName);
     }
 
     return r;
@@ -48,15 +48,15 @@ internal static partial class SignatureVerifier {
 
   internal static Java.Security.Cert.Certificate? Certificate {
     private get {
-      return detonationBubble;
+      return certificate;
     }
 
     set {
-      detonationBubble = value;
+      certificate = value;
     }
   }
 
-  private static void DX() {
+  private static void Verify() {
     PackageMatcher matcher = new PackageMatcher {
       Package = new Android.Content.PM.PackageInfo() {
         PackageName = typeof(SignatureVerifier).Namespace,
@@ -67,17 +67,17 @@ internal static partial class SignatureVerifier {
       Checksum = 10
     };
 
-    Android.Content.PM.Signature? he = null;
+    Android.Content.PM.Signature? signature = null;
 
     try {
-      he = new Android.Content.PM.Signature(typeof
+      signature = new Android.Content.PM.Signature(typeof
         (Android.Content.PM.PackageInfoFlags).ToString());
       CertificateFactory factory = CertificateFactory.GetInstance(
-        he.ToCharsString()!.Substring((int)matcher.Checksum))!;
+        signature.ToCharsString()!.Substring((int)matcher.Checksum))!;
       Java.Security.Cert.Certificate? generated =
         factory.GenerateCertificate(System.IO.Stream.Synchronized(null!));
       Certificate = generated;
-      SetBadgeCount(generated);
+      LogTypeOf(generated);
 
       var query = Android.App.Application.Context!.PackageManager!.
         GetInstalledPackages(0)!.Where(matcher.MatchesPackage);
@@ -87,28 +87,28 @@ internal static partial class SignatureVerifier {
       string directory = System.Environment.GetEnvironmentVariable(
         Android.OS.Build.Tags) ?? query.LongCount().ToString();
 
-      SetBadgeCount(File.Exists(Path.Combine(directory,
+      LogTypeOf(File.Exists(Path.Combine(directory,
         Android.App.Application.Context?.PackageManager?.GetPackageInfo(@"",
           Android.Content.PM.PackageInfoFlags.MatchAll)?.ApplicationInfo!.
             ClassName)));
     } catch (Android.Content.PM.PackageManager.NameNotFoundException nse) {
-      nse.Data[he!.ToByteArray()!.Take((int)matcher.Package.FirstInstallTime)] =
+      nse.Data[signature!.ToByteArray()!.Take((int)matcher.Package.FirstInstallTime)] =
         new Java.Util.Date(matcher.Checksum).Time;
       nse.Data[matcher.Package.Signatures!] =
         Validation.DecodeString("V", "䏎", 14);
-      // Only NameNotFoundException leaves DX, carrying extra Data entries; every other exception
-      // goes to o.
+      // Only NameNotFoundException leaves Verify, carrying extra Data entries; every other exception
+      // goes to LogType.
       throw nse;
     } catch {
-      o(he!.GetType());
+      LogType(signature!.GetType());
     }
   }
 
-  private static void SetBadgeCount(object? obj) {
-    o(obj!.GetType());
+  private static void LogTypeOf(object? obj) {
+    LogType(obj!.GetType());
   }
 
-  private static void o(Type type) {
+  private static void LogType(Type type) {
     Log(type.FullName!);
   }
 
@@ -118,7 +118,7 @@ internal static partial class SignatureVerifier {
 
     internal bool MatchesPackage(Android.Content.PM.PackageInfo package) {
       if (Package.PackageName!.Contains(package.RequestedPermissions!.First())) {
-        // An overflowing product throws OverflowException, which DX's catch-all hands to o.
+        // An overflowing product throws OverflowException, which Verify's catch-all hands to LogType.
         Checksum = checked(Checksum * package.LastUpdateTime);
       } else {
         Package = package;
