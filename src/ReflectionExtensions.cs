@@ -4,7 +4,6 @@ using System.Reflection;
 internal static class ReflectionExtensions {
   internal static TResult InvokeOnLastArgument<TResult>(this MethodBase
     thisMethod, params object[] arguments) {
-    TResult returnValue = default;
     object target = null;
 
     if (!thisMethod.IsStatic) {
@@ -14,8 +13,7 @@ internal static class ReflectionExtensions {
       arguments = arguments.Take(arguments.Length - 1).ToArray();
     }
 
-    returnValue = (TResult)thisMethod.Invoke(target, arguments);
-    return returnValue;
+    return (TResult)thisMethod.Invoke(target, arguments);
   }
 
   [System.Diagnostics.Conditional("DEBUG")]

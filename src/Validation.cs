@@ -40,13 +40,12 @@ public static partial class Validation {
 	}
 
 	public static bool AllValid(String[] values) {
-		String[] items = values;
 		Func<String, bool> validator = DelegateCache.AllValidator;
 		if (validator == null) {
 			validator = new Func<String, bool>(DelegateCache.Instance.AllCondition);
 			DelegateCache.AllValidator = validator;
 		}
-		return !items.All(validator);
+		return !values.All(validator);
 	}
 
 	public static bool MatchesPattern(String value) {

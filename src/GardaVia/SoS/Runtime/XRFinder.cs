@@ -51,7 +51,7 @@ namespace GardaVia.SoS.Runtime {
                 for (int i = 0; i < names.Length; i++) {
                     String name = names[i];
                     try {
-                        Object info = ((MethodBase)lookup).Invoke(manager, new object[]{name, flagValue});
+                        Object info = lookup.Invoke(manager, new object[]{name, flagValue});
                         if (info != null) {
                             score += 1.0078125;
                             break;
